@@ -467,8 +467,10 @@ private MyEPTReadFunction MyEPTReadFunctionPTR = null;
                     TelDReceiveData.Payload[TelDReceiveData.Length - (CommandMessageLength--)] = Tel_DReceiveByte;
                 }
                 else
+                {
                 TelDReceiveData.CRC1 = Tel_DReceiveByte;
                 TelDReceiveData.CommandState = TELD_STATE_CRC1;
+                }
                 break;
 
             case TELD_STATE_MESSAGE:

@@ -205,6 +205,65 @@ namespace PrinoLio.Tests
         }
 
         [Fact]
+        public void ReceiveShowsEachByteOfACommandAndDecodesItWhole()
+        {
+            WithForm(form =>
+            {
+                Open(form);
+                string[] trace = BoardTrace(() =>
+                {
+                    Send(form, "05", "04", "AA", "BB", "C1");
+                    Send(form, "C2");
+                });
+                Assert.Equal("05 04 aa bb c1 c2 ", Received(form));
+                // only the trigger after the last CRC byte finds the command whole, and starts its answer
+                Assert.Equal(new[]
+                {
+                    "EPT_AH_SendByte channel 2 byte 0xc2",
+                    "EPT_AH_SendTrigger 0x01",
+                    "EPT_AH_SendByte channel 2 byte 0x55",
+                    "EPT_AH_SendTrigger 0x02",
+                }, trace.Skip(trace.Length - 4));
+            });
+        }
+
+        [Fact]
+        public void ACommandIsAnsweredFromTheTableByteByByte()
+        {
+            WithForm(form =>
+            {
+                Open(form);
+                string[] trace = BoardTrace(() =>
+                {
+                    Send(form, "01", "02", "00", "00");
+                    Send(form, "00", "00", "00", "00", "00");
+                    Send(form, "00", "00");
+                });
+                string[] answer = Enumerable.Range(1, trace.Length - 1)
+                    .Where(line => trace[line] == "EPT_AH_SendTrigger 0x02")
+                    .Select(line => trace[line - 1].Replace("EPT_AH_SendByte channel 2 byte ", ""))
+                    .ToArray();
+                // ack, ack, length, ack reason, status, CRC1, CRC2 of command 1; the last state sends CRC2 again as it ends
+                Assert.Equal(new[] { "0x55", "0x55", "0x04", "0x00", "0x00", "0x32", "0x1a", "0x1a" }, answer);
+                // no longer pending: what comes back is shown and decoded again
+                Assert.Equal("01 02 00 00 1a ", Received(form));
+            });
+        }
+
+        [Fact]
+        public void NoAnswerWithoutAWholeCommand()
+        {
+            WithForm(form =>
+            {
+                Open(form);
+                // 0x16 is above TELD_COMMAND_MAX: not a command, so 02 00 00 is an unfinished command 2,
+                // and the trigger after each byte finds nothing pending
+                Assert.DoesNotContain("EPT_AH_SendTrigger 0x02", BoardTrace(() => Send(form, "16", "02", "00", "00")));
+                Assert.Equal("16 02 00 00 ", Received(form));
+            });
+        }
+
+        [Fact]
         public void ScreenResetClearsReceiveAndTransmitBoxesTwoToFive()
         {
             WithForm(form =>
