@@ -125,14 +125,14 @@ int EPT_AH_SelectActiveDeviceByIndex(int device_index)
     return 1;
 }
 
-int EPT_AH_RegisterReadCallback(read_callback read_callback)
+int EPT_AH_RegisterReadCallback(read_callback read_function)
 {
-    if (!read_callback)
+    if (!read_function)
     {
         snprintf(last_error, sizeof last_error, "no read callback given");
         return 0;
     }
-    callback = read_callback;
+    callback = read_function;
     return 1;
 }
 
