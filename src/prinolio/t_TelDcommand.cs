@@ -3,20 +3,21 @@ namespace PrinoLio
     // One row of the table of acknowledgements to Tel_D commands
     public class t_TelDcommand
     {
+        // the commands the table holds, valued as in PrinoLio.TELDcommandEnum
         public enum Tel_DCommand
         {
-            TELD_COMMAND_INITIALIZE = 0,
-            TELD_COMMAND_SCAN_NETWORK = 1,
-            TELD_COMMAND_JOIN_NETWORK = 2,
-            TELD_COMMAND_LEAVE_NETWORK = 3,
-            TELD_COMMAND_TRANSMIT_PACKET = 4,
-            TELD_COMMAND_READ_DATA = 5,
-            TELD_COMMAND_READ_STATUS = 6,
-            TELD_COMMAND_READ_NETWORK_STATUS = 7,
-            TELD_COMMAND_READ_REVISION = 8,
-            TELD_COMMAND_SET_INTERRUPT_FLAGS = 9,
-            TELD_COMMAND_NETWORK_MAC_IDS = 10,
-            TELD_COMMAND_SET_SECURITY_MODE = 11
+            TELD_COMMAND_INITIALIZE = PrinoLio.TELDcommandEnum.TELD_COMMAND_INITIALIZE,
+            TELD_COMMAND_SCAN_NETWORK = PrinoLio.TELDcommandEnum.TELD_COMMAND_SCAN_NETWORK,
+            TELD_COMMAND_JOIN_NETWORK = PrinoLio.TELDcommandEnum.TELD_COMMAND_JOIN_NETWORK,
+            TELD_COMMAND_LEAVE_NETWORK = PrinoLio.TELDcommandEnum.TELD_COMMAND_LEAVE_NETWORK,
+            TELD_COMMAND_TRANSMIT_PACKET = PrinoLio.TELDcommandEnum.TELD_COMMAND_TRANSMIT_PACKET,
+            TELD_COMMAND_READ_DATA = PrinoLio.TELDcommandEnum.TELD_COMMAND_READ_DATA,
+            TELD_COMMAND_READ_STATUS = PrinoLio.TELDcommandEnum.TELD_COMMAND_READ_STATUS,
+            TELD_COMMAND_READ_NETWORK_STATUS = PrinoLio.TELDcommandEnum.TELD_COMMAND_READ_NETWORK_STATUS,
+            TELD_COMMAND_READ_REVISION = PrinoLio.TELDcommandEnum.TELD_COMMAND_READ_REVISION,
+            TELD_COMMAND_SET_INTERRUPT_FLAGS = PrinoLio.TELDcommandEnum.TELD_COMMAND_SET_INTERRUPT_FLAGS,
+            TELD_COMMAND_NETWORK_MAC_IDS = PrinoLio.TELDcommandEnum.TELD_COMMAND_NETWORK_MAC_IDS,
+            TELD_COMMAND_SET_SECURITY_MODE = PrinoLio.TELDcommandEnum.TELD_COMMAND_SET_SECURITY_MODE
         };
 
         public Tel_DCommand eTelDcommand;
