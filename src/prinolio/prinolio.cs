@@ -457,11 +457,11 @@ private MyEPTReadFunction MyEPTReadFunctionPTR = null;
             case TELD_STATE_CMD:
                 TelDReceiveData.Length = Tel_DReceiveByte;
                 CommandMessageLength = TelDReceiveData.Length;
+                TelDReceiveData.Payload = new byte[TelDReceiveData.Length];
                 TelDReceiveData.CommandState = TELD_STATE_LEN;
                 break;
 
             case TELD_STATE_LEN:
-                TelDReceiveData.Payload = new byte[TelDReceiveData.Length];
                 if(CommandMessageLength > 2)
                 {
                     TelDReceiveData.Payload[TelDReceiveData.Length - (CommandMessageLength--)] = Tel_DReceiveByte;

@@ -216,6 +216,7 @@ namespace PrinoLio.Tests
                     Send(form, "C2");
                 });
                 Assert.Equal("05 04 aa bb c1 c2 ", Received(form));
+                Assert.Equal(new byte[] { 0xAA, 0xBB, 0, 0 }, Get<Tel_D>(form, "TelDReceiveData").Payload);
                 // only the trigger after the last CRC byte finds the command whole, and starts its answer
                 Assert.Equal(new[]
                 {
