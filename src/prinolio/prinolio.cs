@@ -531,21 +531,28 @@ private MyEPTReadFunction MyEPTReadFunctionPTR = null;
 
             case TELD_TRANSMITSTATE_STATUS:
                 if (ResponseMessageLength > 5)
+                {
+                Tel_DResponseByte = TelDcommand[TelDReceiveData.Command].Payload[TelDcommand[TelDReceiveData.Command].byRxLength - ResponseMessageLength--];
                 TelDTransmitData.ResponseState = TELD_TRANSMITSTATE_MESSAGE;
+                }
                 else
+                {
                     Tel_DResponseByte= TelDcommand[TelDReceiveData.Command].byCRC1;
                 TelDTransmitData.ResponseState = TELD_TRANSMITSTATE_CRC1;
+                }
 
                 break;
 
             case TELD_TRANSMITSTATE_MESSAGE:
                 if (ResponseMessageLength > 0)
                 {
-                    TelDReceiveData.Payload[TelDReceiveData.Length - ResponseMessageLength] = TelDcommand[TelDReceiveData.Command].Payload[TelDReceiveData.Length - ResponseMessageLength--];
+                    Tel_DResponseByte = TelDcommand[TelDReceiveData.Command].Payload[TelDcommand[TelDReceiveData.Command].byRxLength - ResponseMessageLength--];
                 }
                 else
+                {
                 Tel_DResponseByte = TelDcommand[TelDReceiveData.Command].byCRC1;
                 TelDTransmitData.ResponseState = TELD_TRANSMITSTATE_CRC1;
+                }
                 break;
 
             case TELD_TRANSMITSTATE_CRC1:

@@ -27,6 +27,7 @@ namespace PrinoLio
         public byte byStatus;
         public byte byCRC1;
         public byte byCRC2;
-        public byte[] Payload;
+        // the message sent after the status when byRxLength is over 5, one byte for each of byRxLength
+        public byte[] Payload = new byte[byte.MaxValue];
     }
 }

@@ -228,26 +228,28 @@ namespace PrinoLio.Tests
             });
         }
 
-        [Fact]
-        public void ACommandIsAnsweredFromTheTableByteByByte()
+        // ack, ack, length, ack reason, status, then over a length of 5 as many message bytes, then CRC1, CRC2;
+        // the last state sends CRC2 again as it ends
+        [Theory]
+        [InlineData("01", "55 55 04 00 00 32 1a 1a")]
+        [InlineData("02", "55 55 10 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 00 32 1a 1a")]
+        public void ACommandIsAnsweredFromTheTableByteByByte(string command, string answer)
         {
             WithForm(form =>
             {
                 Open(form);
                 string[] trace = BoardTrace(() =>
                 {
-                    Send(form, "01", "02", "00", "00");
-                    Send(form, "00", "00", "00", "00", "00");
-                    Send(form, "00", "00");
+                    Send(form, command, "02", "00", "00");
+                    // one trigger for each byte of the answer after the first
+                    for (int left = answer.Split(' ').Length - 1; left > 0; left -= 5)
+                        Send(form, Enumerable.Repeat("00", Math.Min(left, 5)).ToArray());
                 });
-                string[] answer = Enumerable.Range(1, trace.Length - 1)
+                Assert.Equal(answer, string.Join(" ", Enumerable.Range(1, trace.Length - 1)
                     .Where(line => trace[line] == "EPT_AH_SendTrigger 0x02")
-                    .Select(line => trace[line - 1].Replace("EPT_AH_SendByte channel 2 byte ", ""))
-                    .ToArray();
-                // ack, ack, length, ack reason, status, CRC1, CRC2 of command 1; the last state sends CRC2 again as it ends
-                Assert.Equal(new[] { "0x55", "0x55", "0x04", "0x00", "0x00", "0x32", "0x1a", "0x1a" }, answer);
+                    .Select(line => trace[line - 1].Replace("EPT_AH_SendByte channel 2 byte 0x", ""))));
                 // no longer pending: what comes back is shown and decoded again
-                Assert.Equal("01 02 00 00 1a ", Received(form));
+                Assert.Equal(command + " 02 00 00 1a ", Received(form));
             });
         }
 
