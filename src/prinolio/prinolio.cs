@@ -270,7 +270,7 @@ namespace PrinoLio
             btnCloseDevice.Enabled = false;
             btnWriteByte.Enabled = false;
 
-            for (int i = 0; i < 22; i++)
+            for (int i = 0; i < TelDcommand.Length; i++)
             {
                 TelDcommand[i] = new t_TelDcommand();
             }
@@ -803,8 +803,8 @@ private MyEPTReadFunction MyEPTReadFunctionPTR = null;
             /*Set the button enables*/
             SetButtonEnables();
 
-            EPT_AH_SetChannelConnectionFlag(device_index, 0, 0, true);
-            EPT_AH_SetChannelConnectionFlag(device_index, 0, 1, true);
+            EPT_AH_SetChannelConnectionFlag(device_index, 0, AH_CS_UNRELIABLE_DROP, true);
+            EPT_AH_SetChannelConnectionFlag(device_index, 0, AH_CS_UNRELIABLE_FLUSH, true);
             
             return 0;
         }
