@@ -369,13 +369,9 @@ private MyEPTReadFunction MyEPTReadFunctionPTR = null;
                 numBytes++;
             }
 
-            string strTemp = CommandString.Replace(" ", "");
-            string strTemp2 = strTemp.Replace("0x", "");
-            string strTemp3 = strTemp2.Replace(",", "");
+            string hexString = CommandString.Replace(" ", "").Replace("0x", "").Replace(",", "");
 
-            SendDataByte = new byte[numBytes];
-
-            if ((SendDataByte = StringtoByteArrayFastest(strTemp3)) == null)
+            if ((SendDataByte = StringtoByteArrayFastest(hexString)) == null)
                 return;
 
             for (i = 0; i < numBytes && i < SendDataByte.Length; i++)
@@ -407,7 +403,7 @@ private MyEPTReadFunction MyEPTReadFunctionPTR = null;
 
         public static int GetHexVal(char hex)
         {
-            int val = (int)(hex);
+            int val = hex;
             //For 0-9, uppercase A-F and lowercase a-f letters:
             return val - (val < 58 ? 48 : (val < 97 ? 55 : 87));
         }
@@ -725,22 +721,21 @@ private MyEPTReadFunction MyEPTReadFunctionPTR = null;
                             byte data_size
                             )
         {
-            byte* newData = data;
             EPT_AH_SelectActiveDeviceByIndex(device_id);
-            EPTReceiveData.Command = (byte)(((int)command & COMMAND_DECODE) >> 3);
+            EPTReceiveData.Command = (byte)((command & COMMAND_DECODE) >> 3);
             EPTReceiveData.Address = device_channel;
             if(EPTReceiveData.Command == BLOCK_OUT_COMMAND)
             {	
                 EPTReceiveData.Length = data_size;
                 EPTReceiveData.cBlockBuf = new Byte[data_size];
-                Marshal.Copy(new IntPtr (newData), EPTReceiveData.cBlockBuf, 0, data_size);
+                Marshal.Copy(new IntPtr(data), EPTReceiveData.cBlockBuf, 0, data_size);
             }
             else
             {
                 EPTReceiveData.Length = data_size;
                 EPTReceiveData.Payload = payload;
                 EPTReceiveData.cBlockBuf = new Byte[data_size];
-                Marshal.Copy(new IntPtr(newData), EPTReceiveData.cBlockBuf, 0, data_size);
+                Marshal.Copy(new IntPtr(data), EPTReceiveData.cBlockBuf, 0, data_size);
             }
             EPTParseReceive();
         }
@@ -773,9 +768,7 @@ private MyEPTReadFunction MyEPTReadFunctionPTR = null;
             cmbDevList.Items.Clear();
             for (device_index = 0; device_index < num_devs; device_index++)
             {
-                string Temp = string.Empty;
-                Temp = Marshal.PtrToStringAnsi((IntPtr)EPT_AH_GetDeviceName(device_index));
-                cmbDevList.Items.Add(Temp);
+                cmbDevList.Items.Add(Marshal.PtrToStringAnsi((IntPtr)EPT_AH_GetDeviceName(device_index)));
             }
             return 0;
         }
